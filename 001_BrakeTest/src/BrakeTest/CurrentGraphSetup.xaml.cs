@@ -49,10 +49,8 @@ namespace BrakeTest
             // by the same multiplier to convert back.
             TimeBase = currentGraphSettings.TimeBase;
             double resetSpeedMultiplier, distanceMultiplier, timeSpan;
-            // The out parameters are passed as distance, reset speed, time span, and the distance
-            // multiplier is the one applied to the reset speed here.
             Helper.GetMultipliers(out distanceMultiplier, out resetSpeedMultiplier, out timeSpan);
-            ResetSpeed_Kmh = currentGraphSettings.ResetSpeed_Kmh * distanceMultiplier;
+            ResetSpeed_Kmh = currentGraphSettings.ResetSpeed_Kmh * resetSpeedMultiplier;
 
             LeftAxis = new AxisRange()
             {
@@ -129,7 +127,7 @@ namespace BrakeTest
             currentGraphSettings.TimeBase = TimeBase;
             // Divided by the same multiplier used in the constructor, so a value that is not
             // edited returns to the stored km/h figure apart from the rounding to three decimals.
-            currentGraphSettings.ResetSpeed_Kmh = this.ResetSpeed_Kmh / distanceMultiplier;
+            currentGraphSettings.ResetSpeed_Kmh = this.ResetSpeed_Kmh / resetSpeedMultiplier;
 
             currentGraphSettings.LeftAxisAutoScaleMaximum = LeftAxis.IsAutoMaximum;
             currentGraphSettings.LeftAxisAutoScaleMinimum = LeftAxis.IsAutoMinimum;
@@ -289,5 +287,59 @@ namespace BrakeTest
             }
         }
 
+    }
+}
+
+namespace BrakeTest
+{
+    /// <summary>
+    /// The live graph setup dialog: channels are moved between the available list and the two
+    /// axes; OK writes the choices back through the view model.
+    /// </summary>
+    public partial class CurrentGraphSetup : Window
+    {
+        private readonly CurrentGraphSetupViewModel model = new CurrentGraphSetupViewModel();
+
+        public CurrentGraphSetup()
+        {
+            DataContext = model;
+            InitializeComponent();
+        }
+
+        private static void Move(ListBox from, ObservableCollection<Label> source, ObservableCollection<Label> target)
+        {
+            Label label = from.SelectedItem as Label;
+            if (label != null)
+            {
+                source.Remove(label);
+                target.Add(label);
+            }
+        }
+
+        private void ToLeft_Click(object sender, RoutedEventArgs e)
+        {
+            Move(AvailableList, model.AvailableChannels, model.LeftAxis.Channels);
+        }
+
+        private void ToRight_Click(object sender, RoutedEventArgs e)
+        {
+            Move(AvailableList, model.AvailableChannels, model.RightAxis.Channels);
+        }
+
+        private void FromLeft_Click(object sender, RoutedEventArgs e)
+        {
+            Move(LeftList, model.LeftAxis.Channels, model.AvailableChannels);
+        }
+
+        private void FromRight_Click(object sender, RoutedEventArgs e)
+        {
+            Move(RightList, model.RightAxis.Channels, model.AvailableChannels);
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            model.Update();
+            DialogResult = true;
+        }
     }
 }

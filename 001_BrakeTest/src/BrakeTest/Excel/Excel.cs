@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Melmevo.Core;
 using System.Runtime.InteropServices.ComTypes;
 using Melmevo.DataSource;
-using LookUpTables;
 
 namespace BrakeTest.Excel
 {

@@ -1,4 +1,3 @@
-using BrakeTest.Properties;
 using System;
 using System.Linq;
 using System.Windows;
