@@ -82,9 +82,13 @@ namespace BrakeTest
             {
                 test.NewTestResult += (sender, e) => Application.Current.Dispatcher.BeginInvoke(new Action(() => results.AddResult(e.Result)));
             }
-            // The sample buffer is shared by every test, so the new tests start from an empty one.
-            newTests[0].ResetTestData();
-            tests = newTests;
+            // The sample buffer is shared by every test, so the new tests start from an empty one;
+            // the lock keeps a sample from being processed meanwhile.
+            lock (this)
+            {
+                newTests[0].ResetTestData();
+                tests = newTests;
+            }
         }
     }
 }
