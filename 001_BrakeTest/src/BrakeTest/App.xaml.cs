@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
+using System.Windows.Markup;
 using Melmevo.PerformanceTests;
 using VBox;
 
@@ -14,6 +16,8 @@ namespace BrakeTest
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // Bound numbers are shown in the culture that TestSetup reads them back in.
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
             TestSettings testSettings = (TestSettings)Resources["TestSettings"];
             testSettings.CreateTest();
             VBoxReplay vbox = null;
