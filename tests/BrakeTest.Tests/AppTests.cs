@@ -19,7 +19,7 @@ namespace BrakeTest.Tests
             foreach (PerformanceTestResult result in Feed(Run(stop, new[] { 3.0 }), trigger, decel))
                 rows.AddResult(result);
             Assert.Empty(rows);
-            rows.AddResult(new CentrelineDeviationTestResult(100, 0, 1003, 1006.5, 48.6, 0.25, 48.6, 90, CentrelineDeviationTest.ResultTypes.OK, 50, new List<LineResult>(), new List<double>(), new List<double>()));
+            rows.AddResult(new CentrelineDeviationTestResult(99, 0, 1003, 1006.5, 48.6, 0.25, 48.6, 90, CentrelineDeviationTest.ResultTypes.OK, 50, new List<LineResult>(), new List<double>(), new List<double>()));
 
             TestResults row = Assert.Single(rows);
             double deceleration = 100 / 3.6 / 3.5;
@@ -30,6 +30,13 @@ namespace BrakeTest.Tests
             Assert.Equal(deceleration, row.MFDD, 2);
             Assert.Equal(0.25, row.CentreLineDeviation_M, 3);
             Assert.Equal(50, row.AverageSpeed_KMH, 2);
+
+            // The trigger test's speed wins over the centreline start speed above. In
+            // CentrelineDeviation mode the centreline result alone makes the row and gives it the
+            // trigger speed.
+            rows.AddResult(new CentrelineDeviationTestResult(72, 72, 1020, 1025, 100, 0.1, 100, 90, CentrelineDeviationTest.ResultTypes.OK, 72, new List<LineResult>(), new List<double>(), new List<double>()));
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(72, rows[1].TriggerSpeed_KMH, 2);
         }
 
         [Fact]

@@ -27,7 +27,8 @@ namespace BrakeTest
         /// Fills the row from one test's result: the trigger test gives the trigger values, MFDD
         /// and deceleration, the decel test the brake distance (and MFDD and deceleration where no
         /// trigger test gave them), and the centreline test, which every run has and which ends
-        /// last, completes the row. Returns true when the row is complete.
+        /// last, completes the row (and gives the trigger speed where no trigger test did).
+        /// Returns true when the row is complete.
         /// </summary>
         internal bool Fill(PerformanceTestResult result)
         {
@@ -52,6 +53,8 @@ namespace BrakeTest
             }
             if (centreline != null)
             {
+                if (TriggerSpeed_KMH == 0)
+                    TriggerSpeed_KMH = Maths.Round(centreline.StartSpeed_Kmh, 2);
                 ClEndSpeed_KMH = Maths.Round(centreline.EndSpeed_Kmh, 2);
                 AverageSpeed_KMH = Maths.Round(centreline.AverageSpeed_Kmh, 2);
                 CentreLineDeviation_M = Maths.Round(centreline.CentrelineDeviation_m, 3);

@@ -22,7 +22,7 @@ namespace BrakeTest.Excel
     {
         private static void SaveBrakeTestResults()
         {
-            SaveRows(new[] { "Trigger speed (km/h)", "Trigger distance (m)", "Corrected distance (m)", "Brake distance (m)", "Average decel (g)", "MFDD (g)" },
+            SaveRows(new[] { "Trigger speed (km/h)", "Trigger distance (m)", "Corrected distance (m)", "Brake distance (m)", "Average decel (g)", "MFDD (m/s²)" },
                 result => new object[] { result.TriggerSpeed_KMH, result.TriggerDistance_M, result.CorrectedDistance_M, result.BrakeDistance_M, result.AverageDeceleration_G, result.MFDD });
         }
 

@@ -559,7 +559,7 @@ namespace Melmevo.PerformanceTests
         {
           cldTest = (CentrelineDeviationTest)this;
           cldTest.SetTestStart();
-          cldTest.AverageSpeed_Kmh = 0;
+          cldTest.AverageSpeed_Kmh = Data[TriggerIndex].SpeedKilometresPerHour;
         }
         // integrate the speed from the trigger event to determine the correct trigger distance
         while (Counter < TestIndex)
