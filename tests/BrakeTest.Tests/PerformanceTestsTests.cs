@@ -111,6 +111,22 @@ namespace BrakeTest.Tests
             Assert.Equal(result.Distance_m * correctedKmh * correctedKmh / (startKmh * startKmh), result.CorrectedDistance_m, 3);
         }
 
+        [Fact]
+        public void ACentrelineRunMeasuresAlongAndAcrossTheCentreLineFromItsTrigger()
+        {
+            // A steady 36 km/h on 90°, turned to 100° on the sample the trigger falls on. The feed
+            // stops there: the run's end check reads the application's settings.
+            List<VBoxData> run = Run(new (double, double)[] { (0, 36), (4.1, 36) }, new[] { 3.0 });
+            run.ForEach(sample => sample.Heading = sample.TriggerEventTimeSeconds > 0 ? 100 : 90);
+            CentrelineDeviationTest test = new CentrelineDeviationTest(1, 5, 5, TestTypes.Trigger, 0, 20);
+
+            Assert.Empty(Feed(run, test));
+
+            double offset = (test.CentreLine - 100) * System.Math.PI / 180;
+            Assert.Equal(System.Math.Cos(offset), test.CentreLineDistance, 6);
+            Assert.Equal(System.Math.Sin(offset), test.CentreLineDeviation, 6);
+        }
+
         /// <summary>
         /// Reads the sample rate that the shared buffer is sized by.
         /// </summary>

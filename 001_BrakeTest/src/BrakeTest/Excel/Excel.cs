@@ -37,9 +37,9 @@ namespace BrakeTest.Excel
             try
             {
                 Type excelType = null;
-                // Searches downward from ProgID Excel.Application.14, so the newest version in
+                // Searches downward from ProgID Excel.Application.16, so the newest version in
                 // that range that is registered wins.
-                short count = 14;
+                short count = 16;
                 while (excelType == null && count > 0)
                 {
                     excelType = Type.GetTypeFromProgID(string.Format("Excel.Application.{0}", count));

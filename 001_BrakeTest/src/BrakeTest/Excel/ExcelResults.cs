@@ -16,6 +16,8 @@ namespace BrakeTest.Excel
         Excel2003 = 11,
         Excel2007 = 12,
         Excel2010 = 14,
+        Excel2013 = 15,
+        Excel2016 = 16,
     }
 
     static partial class Excel

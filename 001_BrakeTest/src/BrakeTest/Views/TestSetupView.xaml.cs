@@ -38,10 +38,10 @@ namespace BrakeTest.Views
             //Check for non-numeric keys on both the main keyboard and numeric pad
             if (!((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)))
             {
-                // Editing and cursor keys pass so a value can be corrected; every other non-digit
-                // key is blocked unless the separator check below lets it through.
+                // Editing and cursor keys and Tab pass so a value can be corrected and left; every
+                // other non-digit key is blocked unless the separator check below lets it through.
                 if ((e.Key != Key.Home) && (e.Key != Key.End) && (e.Key != Key.Delete) && (e.Key != Key.Back) &&
-                    (e.Key != Key.Left) && (e.Key != Key.Right))
+                    (e.Key != Key.Left) && (e.Key != Key.Right) && (e.Key != Key.Tab))
                 {
                     isHandled = true;
 

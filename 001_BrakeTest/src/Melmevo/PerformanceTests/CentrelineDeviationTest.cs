@@ -445,7 +445,7 @@ namespace Melmevo.PerformanceTests
             {
                 // The lateral step per sample is speed in m/s over one sample interval ×
                 // sin(heading offset). For example, 36 km/h at 10 Hz with a 30° offset gives 10/10
-                // × 0.5 = 0.5 m.
+                // × 0.5 = 0.5 m. The distance along the centre line takes cos(heading offset).
                 double Theta = (CentreLine - clData[clData.Count - 1].Heading) * Math.PI / 180d;
                 double Step = (double)clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Sin(Theta);
                 double Difference = CentreLine > clData[clData.Count - 1].Heading ? CentreLine - clData[clData.Count - 1].Heading : clData[clData.Count - 1].Heading - CentreLine;
@@ -457,6 +457,7 @@ namespace Melmevo.PerformanceTests
                 }
                 OldCentreLineDeviation = CentreLineDeviation;
                 CentreLineDeviation += Step;
+                CentreLineDistance += (double)clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Cos(Theta);
             }
             else
             {
