@@ -251,8 +251,8 @@ namespace LabelEdit
                     }
                     break;
             }
+            EditText = ((TextBox)e.OriginalSource).Text;
             if (EditTextChanged != null) EditTextChanged(this, e);
-                EditText = ((TextBox)e.OriginalSource).Text;
 
         }
 
@@ -284,7 +284,7 @@ namespace LabelEdit
                 {
                     if (AllowedCharacters != CharactersAllowed.UnsignedInteger)
                     {
-                        if ((EditTextBox.SelectionStart == 0 && EditTextBox.Text.IndexOf('-') == -1) || EditTextBox.Text.IndexOf('+') == -1)
+                        if (EditTextBox.SelectionStart == 0 && EditTextBox.Text.IndexOf('-') == -1 && EditTextBox.Text.IndexOf('+') == -1)
                         {
                             e.Handled = false;
                         }
