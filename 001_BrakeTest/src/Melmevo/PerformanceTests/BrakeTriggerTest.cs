@@ -111,7 +111,7 @@ namespace Melmevo.PerformanceTests
         {
             if ((Status & TestStatus.Running) == TestStatus.Running)
             {
-                if ((double)Data[TestIndex].UtcTime - (double)StartTime > 3)
+                if (Data[TestIndex].UtcTime - StartTime > 3)
                 {
                     if (CheckForTriggerStart(MinimumTriggerSpeed_Kmh, interpolateTriggerSpeed))
                     {
@@ -156,7 +156,7 @@ namespace Melmevo.PerformanceTests
                 {
                     // Reads data at newTestIndex - 1, so there must be at least one sample before
                     // the stepped-back index.
-                    ActualStartSpeed_Kmh = Melmevo.Core.Maths.FindExactValue((double)Data[newTestIndex].UtcTime, (double)Data[newTestIndex - 1].UtcTime, this.StartTime, (double)Data[newTestIndex].SpeedKilometresPerHour, (double)Data[newTestIndex - 1].SpeedKilometresPerHour);
+                    ActualStartSpeed_Kmh = Melmevo.Core.Maths.FindExactValue(Data[newTestIndex].UtcTime, Data[newTestIndex - 1].UtcTime, this.StartTime, Data[newTestIndex].SpeedKilometresPerHour, Data[newTestIndex - 1].SpeedKilometresPerHour);
                 }
                 else
                 {

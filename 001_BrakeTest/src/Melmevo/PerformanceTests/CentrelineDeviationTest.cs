@@ -30,14 +30,13 @@ namespace Melmevo.PerformanceTests
         {
             TestTypes StartConditions = TestTypes.None;
             TestTypes endConditions = TestTypes.None;
-            FullPeriodDuration = (TimeSeconds)(double)settings.FullPeriodDuration;
+            FullPeriodDuration = settings.FullPeriodDuration;
             FullPeriodStdDevMax = settings.FullPeriodStdDevMax;
             StdDevWarningThreshold = settings.StdDevWarningThreshold;
             List<SplitPoint> splits = new List<SplitPoint>();
-            // Mode 0 ignores the settings' start and finish lines. It starts by hardware or
+            // BrakeTest mode ignores the settings' start and finish lines. It starts by hardware or
             // software trigger only and ends on end speed, as CheckForEndOfTest does.
-            var ApplicationMode = ((BrakeTest.ApplicationSettings)Application.Current.Resources["AppSettings"]).Mode;
-            if (ApplicationMode == 0)
+            if (((BrakeTest.ApplicationSettings)Application.Current.Resources["AppSettings"]).Mode == BrakeTest.Mode.BrakeTest)
             {
                 if (settings.UseHardwareTrigger)
                 {
@@ -50,7 +49,7 @@ namespace Melmevo.PerformanceTests
                 SetupCentreLineDeviationTest(StartConditions, SpeedValues);
                 return;
             }
-            // Outside mode 0 a start line wins. Otherwise the start falls back to the trigger.
+            // Outside BrakeTest mode a start line wins. Otherwise the start falls back to the trigger.
             if ((settings.StartCondition & TestTypes.StartLine) == TestTypes.StartLine)
             {
                 StartConditions = TestTypes.StartLine;
@@ -191,8 +190,7 @@ namespace Melmevo.PerformanceTests
         protected override bool CheckForEndOfTest()
         {
             bool testFinished = false;
-            var applicationMode = ((BrakeTest.ApplicationSettings)Application.Current.Resources["AppSettings"]).Mode;
-            if (applicationMode == 0)
+            if (((BrakeTest.ApplicationSettings)Application.Current.Resources["AppSettings"]).Mode == BrakeTest.Mode.BrakeTest)
             {
                 testFinished = CheckForEndSpeed();
             }
@@ -202,14 +200,14 @@ namespace Melmevo.PerformanceTests
             }
             else
             {
-                double EndTime_1 = 0d;
-                double TestDistance_1 = 0d;
-                double SpeedAt100m_1 = 0d;
-                if (CheckForSplit(_splits, _finishLine, _gateWidth, ref EndTime_1, ref TestDistance_1, ref SpeedAt100m_1))
+                double TempEndTime = 0d;
+                double TempTestDistance = 0d;
+                double TempEndSpeed_Kmh = 0d;
+                if (CheckForSplit(_splits, _finishLine, _gateWidth, ref TempEndTime, ref TempTestDistance, ref TempEndSpeed_Kmh))
                 {
-                    EndTime = (TimeSeconds)EndTime_1;
-                    TestDistance = (DistanceMetres)TestDistance_1;
-                    ActualEndSpeed_Kmh = (SpeedKilometresPerHour)SpeedAt100m_1;
+                    EndTime = TempEndTime;
+                    TestDistance = TempTestDistance;
+                    ActualEndSpeed_Kmh = TempEndSpeed_Kmh;
                     testFinished = true;
                 }
             }
@@ -220,11 +218,11 @@ namespace Melmevo.PerformanceTests
         {
             // This records at most one line per call. If one sample crosses two line distances,
             // the second line is taken on the following call.
-            if (_useLineCondition && TestDistance >= (DistanceMetres)_nextLineDistance)
+            if (_useLineCondition && TestDistance >= _nextLineDistance)
             {
                 // Interpolates the deviation at the exact line distance between the previous and
                 // current samples.
-                _lineResults.Add(new LineResult((DistanceMetres)_nextLineDistance, (DistanceMetres)Melmevo.Core.Maths.FindExactValue((double)TestDistance, (double)OldTestDistance, _nextLineDistance, CentreLineDeviation, OldCentreLineDeviation)));
+                _lineResults.Add(new LineResult(_nextLineDistance, Melmevo.Core.Maths.FindExactValue(TestDistance, OldTestDistance, _nextLineDistance, CentreLineDeviation, OldCentreLineDeviation)));
                 _nextLineDistance += _lineDistance;
             }
         }
@@ -232,7 +230,7 @@ namespace Melmevo.PerformanceTests
         protected override void GenerateTestResult()
         {
             CalcCLDistanceAndDeviation();
-            Results.Add(new CentrelineDeviationTestResult(ActualStartSpeed_Kmh, Data[TestIndex].SpeedKilometresPerHour, StartTime, Data[TestIndex].UtcTime, TestDistance, (DistanceMetres)CentreLineDeviation, (DistanceMetres)CentreLineDistance, CentreLine, ResultType, (SpeedKilometresPerHour)((double)AverageSpeed_Kmh / SampleCount), _lineResults, _centrelineDistance, _centrelineDeviation));
+            Results.Add(new CentrelineDeviationTestResult(ActualStartSpeed_Kmh, Data[TestIndex].SpeedKilometresPerHour, StartTime, Data[TestIndex].UtcTime, TestDistance, CentreLineDeviation, CentreLineDistance, CentreLine, ResultType, AverageSpeed_Kmh / SampleCount, _lineResults, _centrelineDistance, _centrelineDeviation));
         }
 
         protected override void ResetOnTestStart()
@@ -251,24 +249,24 @@ namespace Melmevo.PerformanceTests
             {
                 // Each distance is cumulative. It is built from the speeds of the last two samples
                 // over one sample interval.
-                clDistance.Add(Melmevo.FileRoutines.Calculate.Distance(clDistance[clDistance.Count - 1], new DataNowAndThen((double)clData[clData.Count - 1].SpeedKilometresPerHour, (double)clData[clData.Count - 2].SpeedKilometresPerHour), 1d / sampleRate));
+                clDistance.Add(Melmevo.FileRoutines.Calculate.Distance(clDistance[clDistance.Count - 1], new DataNowAndThen(clData[clData.Count - 1].SpeedKilometresPerHour, clData[clData.Count - 2].SpeedKilometresPerHour), 1d / sampleRate));
             }
             else
             {
-                clDistance.Add((DistanceMetres)0d);
+                clDistance.Add(0d);
             }
             if (sampleRate > 0d)
             {
                 // Both lists are trimmed together so their indices stay aligned.
-                if (clData.Count > (double)FullPeriodDuration * sampleRate)
+                if (clData.Count > FullPeriodDuration * sampleRate)
                 {
                     clData.RemoveAt(0);
                     clDistance.RemoveAt(0);
                 }
-                else if (clData.Count == (double)FullPeriodDuration * sampleRate && _splits != null)
+                else if (clData.Count == FullPeriodDuration * sampleRate && _splits != null)
                 {
                     LapTiming.LapTiming.CalculateVirtualGateInformation(_splits);
-                    LapTiming.BasePoint.Calculate((double)Data[TestIndex].LatitudeYMinutes, (double)Data[TestIndex].LongitudeXMinutes, _splits);
+                    LapTiming.BasePoint.Calculate(Data[TestIndex].LatitudeYMinutes, Data[TestIndex].LongitudeXMinutes, _splits);
                 }
             }
             if (Status != TestStatus.Running)
@@ -277,7 +275,7 @@ namespace Melmevo.PerformanceTests
                 {
                     ActualStartCondition = TestTypes.Trigger;
                     // A trigger start clears the end speed and does not call SetTestStart here.
-                    Conditions.EndSpeed_Kmh = (SpeedKilometresPerHour)0d;
+                    Conditions.EndSpeed_Kmh = 0d;
                 }
                 // Each later start check is skipped once an earlier one has already set Status to
                 // Started.
@@ -293,9 +291,9 @@ namespace Melmevo.PerformanceTests
                     if (CheckForSplit(_splits, _startLine, _gateWidth, ref tempStartTime, ref tempTestDistance, ref tempStartSpeed_Kmh))
                     {
                         Status = TestStatus.Started;
-                        StartTime = (TimeSeconds)tempStartTime;
-                        TestDistance = (DistanceMetres)0d;
-                        ActualStartSpeed_Kmh = (SpeedKilometresPerHour)tempStartSpeed_Kmh;
+                        StartTime = tempStartTime;
+                        TestDistance = 0d;
+                        ActualStartSpeed_Kmh = tempStartSpeed_Kmh;
                         ActualStartCondition = TestTypes.StartLine;
                     }
                 }
@@ -332,7 +330,7 @@ namespace Melmevo.PerformanceTests
             CentreLine = 0d;
             // Fewer samples than a full period leaves CentreLine at 0 and marks the result
             // NotEnoughData.
-            if (!(clData.Count >= (double)FullPeriodDuration * sampleRate))
+            if (!(clData.Count >= FullPeriodDuration * sampleRate))
             {
                 res = ResultTypes.NotEnoughData;
             }
@@ -365,17 +363,17 @@ namespace Melmevo.PerformanceTests
             double HeadingDifference = 0d;
             double varHeading = 0d;
             double StdDev = 0d;
-            int num = (int)((double)Duration * sampleRate);
-            if (num != 0)
+            int length = (int)(Duration * sampleRate);
+            if (length != 0)
             {
-                // Uses the first num entries of clData, which are the full window once it is full.
-                for (i = num - 1; i >= 0; i--)
+                // Uses the first length entries of clData, which are the full window once it is full.
+                for (i = length - 1; i >= 0; i--)
                 {
                     HeadingDifference = clData[i].Heading - Average;
                     HeadingDifference = CorrectHeading(HeadingDifference, -180d, 180d);
                     varHeading += HeadingDifference * HeadingDifference;
                 }
-                StdDev = Math.Sqrt(varHeading / num);
+                StdDev = Math.Sqrt(varHeading / length);
             }
             return StdDev;
         }
@@ -390,24 +388,24 @@ namespace Melmevo.PerformanceTests
             double res;
             int i;
             double HeadingDifference = 0d;
-            double DistanceTemp = 0d;
-            int length = (int)((double)Duration * sampleRate);
+            double WeightedHeadingSum = 0d;
+            int length = (int)(Duration * sampleRate);
             for (i = length - 1; i >= 0; i--)
             {
                 HeadingDifference = clData[i].Heading - clData[length - 1].Heading;
                 HeadingDifference = CorrectHeading(HeadingDifference, -180d, 180d);
-                DistanceTemp += HeadingDifference * ((double)clData[i].SpeedKilometresPerHour / 3.6) / sampleRate;
+                WeightedHeadingSum += HeadingDifference * (clData[i].SpeedKilometresPerHour / 3.6) / sampleRate;
             }
             // The division uses window distance from clDistance, not the sum of the weights. A
             // window with zero distance falls back to 0°.
-            double num = (double)clDistance[clDistance.Count - 1] - (double)clDistance[0];
-            if (num == 0d)
+            double WindowDistance = clDistance[clDistance.Count - 1] - clDistance[0];
+            if (WindowDistance == 0d)
             {
                 res = 0d;
             }
             else
             {
-                res = clData[length - 1].Heading + DistanceTemp / num;
+                res = clData[length - 1].Heading + WeightedHeadingSum / WindowDistance;
             }
             return CorrectHeading(res, 0d, 360d);
         }
@@ -436,7 +434,7 @@ namespace Melmevo.PerformanceTests
             CalcCLDistanceAndDeviation();
             // AverageSpeed_Kmh is a running sum here. GenerateTestResult divides it by
             // SampleCount.
-            AverageSpeed_Kmh = (SpeedKilometresPerHour)((double)AverageSpeed_Kmh + (double)Data[TestIndex].SpeedKilometresPerHour);
+            AverageSpeed_Kmh += Data[TestIndex].SpeedKilometresPerHour;
         }
 
         internal void CalcCLDistanceAndDeviation()
@@ -447,7 +445,7 @@ namespace Melmevo.PerformanceTests
                 // sin(heading offset). For example, 36 km/h at 10 Hz with a 30° offset gives 10/10
                 // × 0.5 = 0.5 m. The distance along the centre line takes cos(heading offset).
                 double Theta = (CentreLine - clData[clData.Count - 1].Heading) * Math.PI / 180d;
-                double Step = (double)clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Sin(Theta);
+                double Step = clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Sin(Theta);
                 double Difference = CentreLine > clData[clData.Count - 1].Heading ? CentreLine - clData[clData.Count - 1].Heading : clData[clData.Count - 1].Heading - CentreLine;
                 // An offset between 90° and 270° means travel against the centre line. The step's
                 // sign is flipped in that case.
@@ -457,7 +455,7 @@ namespace Melmevo.PerformanceTests
                 }
                 OldCentreLineDeviation = CentreLineDeviation;
                 CentreLineDeviation += Step;
-                CentreLineDistance += (double)clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Cos(Theta);
+                CentreLineDistance += clData[clData.Count - 1].SpeedKilometresPerHour / 3.6 / sampleRate * Math.Cos(Theta);
             }
             else
             {
@@ -468,7 +466,7 @@ namespace Melmevo.PerformanceTests
                 OldCentreLineDeviation = 0d;
             }
             _centrelineDeviation.Add(CentreLineDeviation);
-            _centrelineDistance.Add((double)TestDistance);
+            _centrelineDistance.Add(TestDistance);
         }
 
         protected override void CheckForReset()
@@ -479,7 +477,7 @@ namespace Melmevo.PerformanceTests
                 {
                     // Ignores re-triggers for the first 3 s after the start, so one trigger event
                     // cannot restart its own run.
-                    if ((double)Data[TestIndex].UtcTime - (double)StartTime > 3d && CheckForTriggerStart(MinimumTriggerSpeed_Kmh, false))
+                    if (Data[TestIndex].UtcTime - StartTime > 3d && CheckForTriggerStart(MinimumTriggerSpeed_Kmh, false))
                     {
                         Status = TestStatus.Reset;
                     }
@@ -496,17 +494,17 @@ namespace Melmevo.PerformanceTests
                             Status = TestStatus.Reset;
                         }
                     }
-                    else if (ActualStartCondition == TestTypes.StartLine && (double)Data[TestIndex].UtcTime - (double)StartTime > 3d)
+                    else if (ActualStartCondition == TestTypes.StartLine && Data[TestIndex].UtcTime - StartTime > 3d)
                     {
                         double TempStartTime = 0d;
                         double TempTestDistance = 0d;
-                        double TempEndSpeed = 0d;
-                        if (CheckForSplit(_splits, _startLine, _gateWidth, ref TempStartTime, ref TempTestDistance, ref TempEndSpeed))
+                        double TempStartSpeed_Kmh = 0d;
+                        if (CheckForSplit(_splits, _startLine, _gateWidth, ref TempStartTime, ref TempTestDistance, ref TempStartSpeed_Kmh))
                         {
-                            StartTime = (TimeSeconds)TempStartTime;
-                            TestDistance = (DistanceMetres)0d;
+                            StartTime = TempStartTime;
+                            TestDistance = 0d;
                             Status = TestStatus.Started;
-                            ActualStartSpeed_Kmh = (SpeedKilometresPerHour)TempEndSpeed;
+                            ActualStartSpeed_Kmh = TempStartSpeed_Kmh;
                             ActualStartCondition = TestTypes.StartLine;
                             SetTestStart();
                         }

@@ -537,7 +537,7 @@ namespace Melmevo.PerformanceTests
          (Data[TestIndex].VBoxType == VBoxType.Dash4)) // <-- Note: Dash 4 robot is set-up as VBox
       {
         // Remove all the seconds portion of the trigger time for t= 0.0
-        double TimeRemoved = (double)Data[TestIndex].TriggerEventTimeSeconds;
+        double TimeRemoved = Data[TestIndex].TriggerEventTimeSeconds;
         // The trigger time is the delay since the trigger, and each whole sample period steps
         // TriggerIndex back one sample. For example, at 10 Hz a trigger time of 0.23 s steps back
         // 2 samples and leaves 0.03 s.
@@ -724,23 +724,22 @@ namespace Melmevo.PerformanceTests
 
     private static void CheckForAccelOrDecel()
     {
-      // Despite its name, this index looks up to 10 samples ahead of TestIndex, limited to the
-      // last buffered sample. This works because TestIndex sits one second back from the newest
-      // sample.
-      int TestIndexMinus1 = TestIndex + 10 < Data.Count ? TestIndex + 10 : Data.Count - 1;
-      int OldIndex, OldIndex1;
+      // This index looks up to 10 samples ahead of TestIndex, limited to the last buffered sample.
+      // This works because TestIndex sits one second back from the newest sample.
+      int LookAheadIndex = TestIndex + 10 < Data.Count ? TestIndex + 10 : Data.Count - 1;
+      int LowSpeedOldIndex, NormalSpeedOldIndex;
       // The lookback depends on the rate. At 20 Hz or below it is 2 samples for low speed and 10
       // for normal speed. Above 20 Hz it is 10 and 50. For example, at 100 Hz normal speed
       // compares against the sample 0.5 s earlier.
       if (sampleRate <= 20)
       {
-        OldIndex = TestIndex > 1 ? TestIndex - 2 : 0;
-        OldIndex1 = TestIndex > 9 ? TestIndex - 10 : 0;
+        LowSpeedOldIndex = TestIndex > 1 ? TestIndex - 2 : 0;
+        NormalSpeedOldIndex = TestIndex > 9 ? TestIndex - 10 : 0;
       }
       else
       {
-        OldIndex = TestIndex > 9 ? TestIndex - 10 : 0;
-        OldIndex1 = TestIndex > 49 ? TestIndex - 50 : 0;
+        LowSpeedOldIndex = TestIndex > 9 ? TestIndex - 10 : 0;
+        NormalSpeedOldIndex = TestIndex > 49 ? TestIndex - 50 : 0;
       }
 
       // Below 5 km/h, braking is judged over the short lookback with a 0.36 km/h drop, and
@@ -748,18 +747,18 @@ namespace Melmevo.PerformanceTests
       // the speed has risen at TestIndex.
       if (Data[TestIndex].SpeedKilometresPerHour < 5)
       {
-        if (Data[TestIndex].SpeedKilometresPerHour - Data[OldIndex].SpeedKilometresPerHour <= -0.36)
+        if (Data[TestIndex].SpeedKilometresPerHour - Data[LowSpeedOldIndex].SpeedKilometresPerHour <= -0.36)
           AccelerationType = AccelerationTypes.Braking;
-        else if (Data[TestIndexMinus1].SpeedKilometresPerHour - Data[TestIndex].SpeedKilometresPerHour >= 0.25)
+        else if (Data[LookAheadIndex].SpeedKilometresPerHour - Data[TestIndex].SpeedKilometresPerHour >= 0.25)
           AccelerationType = AccelerationTypes.Accelerating;
         else
           AccelerationType = AccelerationTypes.None;
       }
       else
       {
-        if (Data[TestIndex].SpeedKilometresPerHour - Data[OldIndex1].SpeedKilometresPerHour <= -0.5)
+        if (Data[TestIndex].SpeedKilometresPerHour - Data[NormalSpeedOldIndex].SpeedKilometresPerHour <= -0.5)
           AccelerationType = AccelerationTypes.Braking;
-        else if (Data[TestIndex].SpeedKilometresPerHour - Data[OldIndex1].SpeedKilometresPerHour >= 0.25)
+        else if (Data[TestIndex].SpeedKilometresPerHour - Data[NormalSpeedOldIndex].SpeedKilometresPerHour >= 0.25)
           AccelerationType = AccelerationTypes.Accelerating;
         else
           AccelerationType = AccelerationTypes.None;
