@@ -40,10 +40,10 @@ namespace BrakeTest
             // Subscribing to the results is put off until the DataContext is set.
             this.DataContextChanged += new DependencyPropertyChangedEventHandler(BarGraphView_DataContextChanged);
             // Any format option change refreshes the titles and rescales all plotted values.
-            FormatOptions.Instance.PropertyChanged += new PropertyChangedEventHandler(Current_PropertyChanged);
+            FormatOptions.Instance.PropertyChanged += new PropertyChangedEventHandler(FormatOptions_PropertyChanged);
         }
 
-        private void Current_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void FormatOptions_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             TriggerSpeed.Header.Text = ((UnitStrings)App.Current.Resources["UnitStrings"]).TriggerSpeed;
             CorrectedDistance.Header.Text = ((UnitStrings)App.Current.Resources["UnitStrings"]).CorrectedDistance;
@@ -112,10 +112,10 @@ namespace BrakeTest
                 {
                     foreach (TestResults res in ((Results)App.Current.Resources["TheResults"]))
                     {
-                        speed.Add((double)res.TriggerSpeed_KMH * speedMult);
-                        corrdist.Add((double)res.CorrectedDistance_M * distMult);
-                        brakedist.Add((double)res.BrakeDistance_M * distMult);
-                        avgdecel.Add((double)res.AverageDeceleration_G * accelMult);
+                        speed.Add(res.TriggerSpeed_KMH * speedMult);
+                        corrdist.Add(res.CorrectedDistance_M * distMult);
+                        brakedist.Add(res.BrakeDistance_M * distMult);
+                        avgdecel.Add(res.AverageDeceleration_G * accelMult);
                     }
                 });
             // Invoke blocks until the lists are filled, so they are complete before the charts are
@@ -154,10 +154,9 @@ namespace BrakeTest
         private void AddChartData(TChart Chart, List<double> Data)
         {
             Chart.Series[0].Clear();
-            double[] data = Data.ToArray();
-            for (int i = 0; i < data.Length; i++)
+            for (int i = 0; i < Data.Count; i++)
             {
-                Chart.Series[0].Add((i + 1), data[i]);
+                Chart.Series[0].Add((i + 1), Data[i]);
             }
         }
 

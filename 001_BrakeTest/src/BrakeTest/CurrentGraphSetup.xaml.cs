@@ -48,8 +48,8 @@ namespace BrakeTest
             // The reset speed is stored in km/h and shown in the user's speed unit; Update divides
             // by the same multiplier to convert back.
             TimeBase = currentGraphSettings.TimeBase;
-            double resetSpeedMultiplier, distanceMultiplier, timeSpan;
-            Helper.GetMultipliers(out distanceMultiplier, out resetSpeedMultiplier, out timeSpan);
+            double resetSpeedMultiplier, distanceMultiplier, accelerationMultiplier;
+            Helper.GetMultipliers(out distanceMultiplier, out resetSpeedMultiplier, out accelerationMultiplier);
             ResetSpeed_Kmh = currentGraphSettings.ResetSpeed_Kmh * resetSpeedMultiplier;
 
             LeftAxis = new AxisRange()
@@ -120,8 +120,8 @@ namespace BrakeTest
         /// </summary>
         internal void Update()
         {
-            double resetSpeedMultiplier, distanceMultiplier, timeSpan;
-            Helper.GetMultipliers(out distanceMultiplier, out resetSpeedMultiplier, out timeSpan);
+            double resetSpeedMultiplier, distanceMultiplier, accelerationMultiplier;
+            Helper.GetMultipliers(out distanceMultiplier, out resetSpeedMultiplier, out accelerationMultiplier);
             CurrentGraphSettings currentGraphSettings = ((CurrentGraphSettings)Application.Current.Resources["CurrentGraphSettings"]);
 
             currentGraphSettings.TimeBase = TimeBase;
@@ -197,8 +197,8 @@ namespace BrakeTest
                     }
                 }
             }
-            ((CurrentGraphSettings)Application.Current.Resources["CurrentGraphSettings"]).UpdateGraphCanChannels();
-            ((CurrentGraphSettings)Application.Current.Resources["CurrentGraphSettings"]).SetupChart();
+            currentGraphSettings.UpdateGraphCanChannels();
+            currentGraphSettings.SetupChart();
         }
 
         public string ResetSpeedText

@@ -16,7 +16,7 @@ namespace BrakeTest
         {
             // The shared SaveData resource is set before InitializeComponent so bindings resolve
             // against it, and earlier choices of file and filter carry over between openings.
-            DataContext = (SaveData)(Application.Current.Resources["SaveData"]);
+            DataContext = Application.Current.Resources["SaveData"];
             InitializeComponent();
         }
 
