@@ -256,7 +256,7 @@ namespace LabelEdit
 
         }
 
-        private void textBox1_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void EditTextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             bool isShiftPressed = ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift);
             // Every key starts out refused, and the checks below reopen specific ones. A later
