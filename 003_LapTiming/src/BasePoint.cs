@@ -187,13 +187,13 @@ namespace LapTiming
 		/// Each value is taken at the crossing point, found from the two signed distances to the
 		/// timing line.
 		/// </summary>
-		private static double[] InterpolateData(DataNowAndThen[] dataToInterpolate, double d3, double lastd3)
+		private static double[] InterpolateData(DataNowAndThen[] dataToInterpolate, double offsetOld, double offsetNow)
 		{
 			List<double> interpolatedData = new List<double>();
 
 			foreach (DataNowAndThen data in dataToInterpolate)
 			{
-				interpolatedData.Add(Maths.FindExactValue(d3, lastd3, 0, data.Old, data.Now));
+				interpolatedData.Add(Maths.FindExactValue(offsetOld, offsetNow, 0, data.Old, data.Now));
 			}
 			return interpolatedData.ToArray();
 		}
@@ -241,35 +241,35 @@ namespace LapTiming
 				}
 
 				double longitudeOld = longitude.Old; longitudeOld *= (1853.3404 * ratio);
-				double latitudenOld = latitude.Old; latitudenOld *= 1853.3404;
+				double latitudeOld = latitude.Old; latitudeOld *= 1853.3404;
 				double longitudeNow = longitude.Now; longitudeNow *= (1853.3404 * ratio);
-				double latitudenNow = latitude.Now; latitudenNow *= 1853.3404;
+				double latitudeNow = latitude.Now; latitudeNow *= 1853.3404;
 
 				// A zero coordinate is treated as no fix, so no crossing is tested.
-				if (longitudeOld != 0 && latitudenOld != 0 && longitudeNow != 0 && latitudenNow != 0)
+				if (longitudeOld != 0 && latitudeOld != 0 && longitudeNow != 0 && latitudeNow != 0)
 				{
 					for (int i = 0; i < splits.Count; i++)
 					{
 						// A gate that has fired is held off for minimumTimeSinceLastPassedSplit
 						// seconds; the first pass has no earlier time to compare.
-						if ((TimeSeconds)((double)timeNow - VirtualGates.Info[i].LastGateTime) >= minimumTimeSinceLastPassedSplit ||
+						if (timeNow - VirtualGates.Info[i].LastGateTime >= minimumTimeSinceLastPassedSplit ||
 							VirtualGates.Info[i].FirstTimeRound)
 						{
 							// Signed horizontal offset of each sample from the timing line; a sign
 							// change between old and new means the line was crossed.
-							double interpolatedLatitudePosition = (latitudenOld - VirtualGates.Info[i].C2) / VirtualGates.Info[i].M2;
+							double lineLongitudePosition = (latitudeOld - VirtualGates.Info[i].C2) / VirtualGates.Info[i].M2;
 
-							double d12 = interpolatedLatitudePosition - longitudeOld;
+							double offsetOld = lineLongitudePosition - longitudeOld;
 
-							interpolatedLatitudePosition = (latitudenNow - VirtualGates.Info[i].C2) / VirtualGates.Info[i].M2;
+							lineLongitudePosition = (latitudeNow - VirtualGates.Info[i].C2) / VirtualGates.Info[i].M2;
 
-							double d34 = interpolatedLatitudePosition - longitudeNow;
+							double offsetNow = lineLongitudePosition - longitudeNow;
 
 							// Limits crossings to within gateWidthMetres of the gate's centre
 							// point, since the line itself is unbounded.
-							double d2 = Math.Sqrt((VirtualGates.Info[i].X2 - longitudeNow) * (VirtualGates.Info[i].X2 - longitudeNow) + (VirtualGates.Info[i].Y2 - latitudenNow) * (VirtualGates.Info[i].Y2 - latitudenNow));
+							double distanceFromGateCentre = Math.Sqrt((VirtualGates.Info[i].X2 - longitudeNow) * (VirtualGates.Info[i].X2 - longitudeNow) + (VirtualGates.Info[i].Y2 - latitudeNow) * (VirtualGates.Info[i].Y2 - latitudeNow));
 
-							if (((d12 > 0 && d34 <= 0) || (d12 < 0 && d34 >= 0)) && d2 <= gateWidthMetres)
+							if (((offsetOld > 0 && offsetNow <= 0) || (offsetOld < 0 && offsetNow >= 0)) && distanceFromGateCentre <= gateWidthMetres)
 							{
 								VirtualGates.Info[i].LastGateTime = timeNow;
 								VirtualGates.Info[i].FirstTimeRound = false;
@@ -277,7 +277,7 @@ namespace LapTiming
 
 								if (dataToInterpolate != null)
 									if (interpolatedData == null)
-										interpolatedData = InterpolateData(dataToInterpolate, d12, d34);
+										interpolatedData = InterpolateData(dataToInterpolate, offsetOld, offsetNow);
 
 								if (interpolatedData == null)
 									splitResults.Add(new SplitResult(splits[i], new double[0]));
