@@ -49,7 +49,8 @@ namespace Melmevo.PerformanceTests
                 SetupCentreLineDeviationTest(StartConditions, SpeedValues);
                 return;
             }
-            // Outside BrakeTest mode a start line wins. Otherwise the start falls back to the trigger.
+            // Outside BrakeTest mode a start line wins. Otherwise the start falls back to the
+            // trigger.
             if ((settings.StartCondition & TestTypes.StartLine) == TestTypes.StartLine)
             {
                 StartConditions = TestTypes.StartLine;
@@ -366,7 +367,8 @@ namespace Melmevo.PerformanceTests
             int length = (int)(Duration * sampleRate);
             if (length != 0)
             {
-                // Uses the first length entries of clData, which are the full window once it is full.
+                // Uses the first length entries of clData, which are the full window once it is
+                // full.
                 for (i = length - 1; i >= 0; i--)
                 {
                     HeadingDifference = clData[i].Heading - Average;
